@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using Resto.Front.Api;
+using Resto.Front.Api.Attributes;
+using System.Reactive.Disposables;
+using Resto.Front.Api.Data.Common;
+using Resto.Front.Api.Data.Orders;
+using Newtonsoft.Json;
+using Resto.Front.Api.Editors;
+using Resto.Front.Api.Exceptions;
+using Resto.Front.Api.Editors.Stubs;
+using LormeDor.Front.Plugin.DeliverConfirm.Extension;
+using Configuration = LormeDor.Front.Plugin.DeliverConfirm.Properties.Configuration;
+
+namespace LormeDor.Front.Plugin.DeliverConfirm
+{
+    /// <summary>
+    /// Автоматическое подтверждение доставки
+    /// Кассовый модуль
+    /// </summary>
+    [PluginLicenseModuleId(21016318)]
+    public sealed class Plugin : IFrontPlugin
+    {
+        /// <summary>
+        /// Owns the notification subscription; disposing it stops new orders from being queued.
+        /// </summary>
+        private readonly CompositeDisposable _subscriptions;
+
+        private EditSessionQueue _editSessionQueue { get; set; }
+
+        /// <summary>
+        /// Both type ids come from application settings and default to Guid.Empty when not
+        /// configured.
+        /// </summary>
+        private readonly Guid DeliveryType = Configuration.Default.CheckOrderTypeDelivery;
+        private readonly Guid PickUpType = Configuration.Default.CheckOrderTypePickup;
+
+        /// <summary>
+        /// Подписываемся на создание доставок
+        /// </summary>
+        public Plugin()
+        {
+            // Startup errors are logged rather than thrown, so the plugin still loads but may have
+            // no subscription.
+            try
+            {
+                _editSessionQueue = new EditSessionQueue();
+
+                _subscriptions = new CompositeDisposable();
+
+                // Only newly added orders are considered; later edits to the same order never
+                // queue it again.
+                var disposableActionHandlerDelivery = PluginContext.Notifications.DeliveryOrderChanged
+                     .Where(d => d.EventType == EntityEventType.Added)
+                     .Subscribe(HandlerDeliveryOrderUpdate);
+                _subscriptions.Add(disposableActionHandlerDelivery);
+            }
+
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error(ex.Message, ex);
+            }
+            PluginContext.Log.Info("Configuration:");
+            PluginContext.Log.Info($"CheckOrderTypePickup: {PickUpType}");
+            PluginContext.Log.Info($"CheckOrderTypeDelivery: {DeliveryType}");
+
+            PluginContext.Log.Info("Plugin has been successfully launched.");
+        }
+
+        /// <summary>
+        /// Метод подтверждения доставок при создании.
+        /// </summary>
+        /// <param name="deliveryOrder">Информация о доставке.</param>
+        private void HandlerDeliveryOrderUpdate(EntityChangedEventArgs<IDeliveryOrder> deliveryOrder)
+        {
+            PluginContext.Log.Info("Delivery is created. Data:");
+            PluginContext.Log.Info($"Number:{deliveryOrder.Entity.Number}");
+            PluginContext.Log.Info($"Id: {deliveryOrder.Entity.Id}");
+            PluginContext.Log.Info($"OrderType.Id: {deliveryOrder.Entity.OrderType.Id}");
+
+            try
+            {
+                // Reloads the order by Id and checks the type on that copy, while the event's
+                // entity is what gets queued.
+                var deligate = PluginContext.Operations.GetDeliveryOrderById(deliveryOrder.Entity.Id);
+                // Orders whose type matches neither configured id are ignored.
+                if (deligate.OrderType.Id != PickUpType && deligate.OrderType.Id != DeliveryType) return;
+
+                _editSessionQueue.Enqueue(deliveryOrder.Entity);
+
+            }
+            catch (Exception ex)
+            {
+                PluginContext.Log.Error(ex.Message, ex);
+            }
+        }
+        public void Dispose()
+        {
+            _subscriptions.Dispose();
+        }
+    }
+}
