@@ -77,7 +77,7 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
         {
             try
             {
-                var pluginUser = PluginContext.Operations.AuthenticateByPin("<plugin-user-pin>");
+                var pluginUser = PluginContext.Operations.GetCredentials();
 
                 var session = PluginContext.Operations.CreateEditSession();
                 
