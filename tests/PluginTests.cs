@@ -10,8 +10,7 @@ using Xunit;
 
 namespace DeliverConfirm.Tests
 {
-    /// <summary>In-process tests: each sets a fresh stand-in host into the static PluginContext.</summary>
-    [Collection("PluginContext")]
+    /// <summary>In-process tests, run one at a time as one class: each sets a fresh stand-in host into the static PluginContext.</summary>
     public class PluginTests
     {
         private const string PluginPin = "<plugin-user-pin>";

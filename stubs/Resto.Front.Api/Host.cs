@@ -115,10 +115,11 @@ namespace Resto.Front.Api
 
         private void Write(string kind, string text)
         {
+            var line = $"{kind}: {text}";
             lock (messages)
             {
-                messages.Add($"{kind}: {text}");
-                Console.WriteLine($"{kind}: {text}");
+                messages.Add(line);
+                Console.WriteLine(line);
             }
         }
     }
