@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Resto.Front.Api;
@@ -14,10 +15,12 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
 {
     /// <summary>
     /// Holds delivery orders waiting to be confirmed; a background loop drains it every ten seconds
-    /// for the lifetime of the process.
+    /// until it is disposed.
     /// </summary>
-    public class EditSessionQueue
+    public class EditSessionQueue : IDisposable
     {
+        private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
+
         private ConcurrentQueue<IDeliveryOrder> _queue { get; set; }
 
         public void Enqueue(IDeliveryOrder delivery)
@@ -38,7 +41,7 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
             {
                 while (true)
                 {
-                    await Task.Delay(10000);
+                    await Task.Delay(10000, _cancellation.Token);
 
                     // Snapshot the count so each pass handles only items present now; orders
                     // re-queued during the pass wait for the next one instead of spinning in a
@@ -67,7 +70,10 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
                                 PluginContext.Log.Warn($"Can't deque delivery order!");
                             }
                         }
-                        catch (Exception) { }
+                        catch (Exception e)
+                        {
+                            PluginContext.Log.Error($"Delivery order is dropped: {e.Message}", e);
+                        }
                     }
                 }
             });
@@ -108,6 +114,11 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
 
                 throw e;
             }
+        }
+
+        public void Dispose()
+        {
+            _cancellation.Cancel();
         }
     }
 }

@@ -98,6 +98,7 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
         public void Dispose()
         {
             _subscriptions.Dispose();
+            _editSessionQueue.Dispose();
         }
     }
 }
