@@ -83,9 +83,9 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
             {
                 // Reloads the order by Id and checks the type on that copy, while the event's
                 // entity is what gets queued.
-                var deligate = PluginContext.Operations.GetDeliveryOrderById(deliveryOrder.Entity.Id);
+                var reloadedOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryOrder.Entity.Id);
                 // Orders whose type matches neither configured id are ignored.
-                if (deligate.OrderType.Id != PickUpType && deligate.OrderType.Id != DeliveryType) return;
+                if (reloadedOrder.OrderType.Id != PickUpType && reloadedOrder.OrderType.Id != DeliveryType) return;
 
                 _editSessionQueue.Enqueue(deliveryOrder.Entity);
 
