@@ -71,23 +71,23 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
         /// <summary>
         /// Метод подтверждения доставок при создании.
         /// </summary>
-        /// <param name="deliveryOrder">Информация о доставке.</param>
-        private void HandlerDeliveryOrderUpdate(EntityChangedEventArgs<IDeliveryOrder> deliveryOrder)
+        /// <param name="deliveryEvent">Информация о доставке.</param>
+        private void HandlerDeliveryOrderUpdate(EntityChangedEventArgs<IDeliveryOrder> deliveryEvent)
         {
             PluginContext.Log.Info("Delivery is created. Data:");
-            PluginContext.Log.Info($"Number:{deliveryOrder.Entity.Number}");
-            PluginContext.Log.Info($"Id: {deliveryOrder.Entity.Id}");
-            PluginContext.Log.Info($"OrderType.Id: {deliveryOrder.Entity.OrderType.Id}");
+            PluginContext.Log.Info($"Number:{deliveryEvent.Entity.Number}");
+            PluginContext.Log.Info($"Id: {deliveryEvent.Entity.Id}");
+            PluginContext.Log.Info($"OrderType.Id: {deliveryEvent.Entity.OrderType.Id}");
 
             try
             {
                 // Reloads the order by Id and checks the type on that copy, while the event's
                 // entity is what gets queued.
-                var reloadedOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryOrder.Entity.Id);
+                var reloadedOrder = PluginContext.Operations.GetDeliveryOrderById(deliveryEvent.Entity.Id);
                 // Orders whose type matches neither configured id are ignored.
                 if (reloadedOrder.OrderType.Id != PickUpType && reloadedOrder.OrderType.Id != DeliveryType) return;
 
-                _editSessionQueue.Enqueue(deliveryOrder.Entity);
+                _editSessionQueue.Enqueue(deliveryEvent.Entity);
 
             }
             catch (Exception ex)
