@@ -59,10 +59,9 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
                             {
                                 PluginContext.Log.Info($"Delivery order was deque:\n{JsonConvert.SerializeObject(deliveryOrder, Formatting.Indented)}");
                                 
-                                var completed = TryEditDelivery(deliveryOrder);
                                 // Orders locked elsewhere go to the back of the queue and are
                                 // retried on a later pass, with no limit on attempts.
-                                if (!completed)
+                                if (!TryEditDelivery(deliveryOrder))
                                     _queue.Enqueue(deliveryOrder);
                             }
                             else

@@ -51,10 +51,9 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
 
                 // Only newly added orders are considered; later edits to the same order never
                 // queue it again.
-                var disposableActionHandlerDelivery = PluginContext.Notifications.DeliveryOrderChanged
+                _subscriptions.Add(PluginContext.Notifications.DeliveryOrderChanged
                      .Where(d => d.EventType == EntityEventType.Added)
-                     .Subscribe(HandlerDeliveryOrderUpdate);
-                _subscriptions.Add(disposableActionHandlerDelivery);
+                     .Subscribe(HandlerDeliveryOrderUpdate));
             }
 
             catch (Exception ex)
