@@ -21,7 +21,7 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
     {
         private readonly CancellationTokenSource _cancellation = new CancellationTokenSource();
 
-        private ConcurrentQueue<IDeliveryOrder> _queue { get; set; }
+        private readonly ConcurrentQueue<IDeliveryOrder> _queue;
 
         public void Enqueue(IDeliveryOrder delivery)
         {

@@ -27,7 +27,7 @@ namespace LormeDor.Front.Plugin.DeliverConfirm
         /// </summary>
         private readonly CompositeDisposable _subscriptions;
 
-        private EditSessionQueue _editSessionQueue { get; set; }
+        private readonly EditSessionQueue _editSessionQueue;
 
         /// <summary>
         /// Both type ids come from application settings and default to Guid.Empty when not
